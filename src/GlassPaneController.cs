@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class GlassPaneController : MonoBehaviour
+{
+    public void ResetView()
+    {
+        transform.SetPositionAndRotation(transform.position, Quaternion.identity);
+        transform.rotation.Set(0f, 0f, 0f, 1f);
+    }
+}

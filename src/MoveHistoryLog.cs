@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+
+/// <summary>
+/// Stack of list orders for undo; index 0 is the start order and is never removed.
+/// </summary>
+public class MoveHistoryLog
+{
+    List<List<string>> moveHistory;
+
+    List<ListElement> elementMoveHistory;
+
+
+    /// <summary>
+    /// Keeps every order plus an "undo" marker for each undo, without removals.
+    /// </summary>
+    List<List<string>> uneditedMoveHistory;
+
+    public MoveHistoryLog(List<string> startConfiguration)
+    {
+        moveHistory = new List<List<string>>();
+        elementMoveHistory = new List<ListElement>();
+        uneditedMoveHistory = new List<List<string>>();
+
+
+        AddMove(startConfiguration);
+    }
+
+    public void MaybeAddMove(List<string> newConfiguration, ListElement lastDroppedElement = null)
+    {
+        // Identical orders are skipped so a drop back into place adds no undo step.
+        if (!newConfiguration.SequenceEqual(moveHistory[moveHistory.Count - 1]))
+        {
+            AddMove(newConfiguration, lastDroppedElement);
+        }
+    }
+
+    public void AddMove(List<string> newConfiguration, ListElement lastDroppedElement = null)
+    {
+        moveHistory.Add(newConfiguration);
+        elementMoveHistory.Add(lastDroppedElement);
+        uneditedMoveHistory.Add(newConfiguration);
+    }
+
+    public List<string> GetCurrentMove()
+    {
+        return moveHistory [moveHistory.Count - 1];
+    }
+
+    public List<string> GetLastCompleteMove()
+    {
+        return moveHistory[moveHistory.Count - 1];
+    }
+
+    public List<List<string>> GetMoveHistory()
+    {
+        return moveHistory;
+    }
+
+    bool IsItemInInitialLocation(ListElement item)
+    {
+        return moveHistory[0].FindIndex(o => o == item.name) == moveHistory[moveHistory.Count - 1].FindIndex(o => o == item.name);
+    }
+
+    public bool HasItemBeenMoved(ListElement item)
+    {
+        // An element counts as moved while any remaining history entry names it as dropped; undo
+        // removes that entry.
+        if (elementMoveHistory.Contains(item))
+        {
+            return true;
+        }
+        return false;
+    }
+
+    public bool CanUndo()
+    {
+        return moveHistory.Count > 1;
+    }
+
+    public List<string> Undo()
+    {
+        uneditedMoveHistory.Add(new List<string>() { "undo" });
+        if(moveHistory.Count > 1)
+        {
+            moveHistory.RemoveAt(moveHistory.Count - 1);
+            elementMoveHistory.RemoveAt(elementMoveHistory.Count - 1);
+        }
+        
+        return moveHistory[moveHistory.Count - 1];
+    }
+
+}
