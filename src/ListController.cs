@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions.ReorderableList;
+using static UnityEngine.UI.Extensions.ReorderableList;
 
 /// <summary>
 /// Owns the on-screen ranking list: builds one ListElement per item, logs each drop into a

@@ -1,0 +1,8 @@
+/// <summary>
+/// How the group cursor looks while it reorders a list: a pointer, or a gantry that holds the tile.
+/// </summary>
+public enum CursorMode
+{
+    cursor,
+    gantry
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// What a question's ranking orders its items by; the follow-up question names it.
+/// </summary>
+public enum RankingType
+{
+    size,
+    popularity
+}
