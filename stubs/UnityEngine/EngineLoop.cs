@@ -39,6 +39,7 @@ namespace UnityEngine
         /// </summary>
         public static void Reset()
         {
+            SynchronizationContext.SetSynchronizationContext(context);
             foreach (GameObject root in roots.ToList())
             {
                 root.destroyed = true;
