@@ -191,13 +191,12 @@ public class ListController : MonoBehaviour
     }
 
     /// <summary>
-    /// currentOrder is rebuilt after MaybeLogMove, so a drop is judged against the order read on
-    /// the previous frame plus any refresh done inside the logging.
+    /// currentOrder is read before MaybeLogMove, so a drop is logged with the order it left.
     /// </summary>
     private void Update()
     {
-        MaybeLogMove();
         currentOrder = GetComponentsInChildren<ListElement>().ToList().Select(o => o.name).ToList();
+        MaybeLogMove();
 
         if(framesToNotAnimate > 0)
         {

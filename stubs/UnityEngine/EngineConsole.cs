@@ -52,7 +52,20 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Runs the commands that are due before the next frame.
+        /// True when no command is waiting, holding or under way.
+        /// </summary>
+        public bool Idle => drag == null && lines.Count == 0 && Time.time >= holdUntil;
+
+        /// <summary>
+        /// Adds a command line, as if it were typed.
+        /// </summary>
+        public void Enqueue(string line)
+        {
+            lines.Add(line);
+        }
+
+        /// <summary>
+        /// Runs the commands that are due in this frame.
         /// </summary>
         public void RunPending()
         {

@@ -304,9 +304,10 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Runs one frame that takes dt seconds of game time.
+        /// Runs one frame that takes dt seconds of game time; input (the console's commands) runs
+        /// after the scripts' Update, where the engine's event system handles clicks and drags.
         /// </summary>
-        public static void Step(float dt)
+        public static void Step(float dt, Action input = null)
         {
             SynchronizationContext.SetSynchronizationContext(context);
             deltaTime = dt;
@@ -330,6 +331,7 @@ namespace UnityEngine
                     Call(b, "Update");
                 }
             }
+            input?.Invoke();
             foreach (Coroutine c in coroutines.ToList())
             {
                 if (c.owner is object && !Live(c.owner))
@@ -444,9 +446,8 @@ namespace UnityEngine
             double last = 0;
             while (!console.Quit && (stop == null || !stop()))
             {
-                console.RunPending();
                 double now = clock.Elapsed.TotalSeconds;
-                Step((float)Math.Max(now - last, 0.001));
+                Step((float)Math.Max(now - last, 0.001), console.RunPending);
                 last = now;
                 Thread.Sleep(15);
             }
