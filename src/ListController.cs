@@ -325,6 +325,7 @@ public class ListController : MonoBehaviour
 
         int newPosition = (newIndex > lastIndex) ? (newIndex - exceededFlipsBy) : (newIndex + exceededFlipsBy);
         lastDroppedElement.gameObject.transform.SetSiblingIndex(newPosition);
+        currentOrder = GetComponentsInChildren<ListElement>().Select(o => o.name).ToList();
         UpdateLabels();
         UpdateFlipCount();
     }

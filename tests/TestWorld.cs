@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using Mirror;
 using Newtonsoft.Json.Linq;
+using Tamarin.FirebaseX;
 using UnityEngine;
 
 /// <summary>
@@ -9,12 +11,43 @@ using UnityEngine;
 public static class TestWorld
 {
     public static string Database;
+    public static EngineConsole Console;
 
-    public static void Reset()
+    /// <summary>
+    /// Stops any network left running, empties the world, and gives the test its own database
+    /// file (holding set, when given) and port.
+    /// </summary>
+    public static void Reset(SessionSettings set = null)
     {
+        if (NetworkServer.active || NetworkClient.active)
+        {
+            UnityEngine.Object.FindObjectOfType<NetworkManager>()?.StopHost();
+        }
         EngineLoop.Reset();
+        Console = new EngineConsole(null);
         Database = Path.Combine(Path.GetTempPath(), $"flipchart-test-{Guid.NewGuid():N}.json");
         Environment.SetEnvironmentVariable("FLIPCHART_DATABASE", Database);
+        Environment.SetEnvironmentVariable("FLIPCHART_PORT", new System.Random().Next(20000, 40000).ToString());
+        if (set != null)
+        {
+            new FirebaseDatabase().SetRawAsync("questionSet", set).Wait();
+        }
+    }
+
+    /// <summary>
+    /// Types console commands and runs frames until they are done.
+    /// </summary>
+    public static void Run(params string[] lines)
+    {
+        foreach (string line in lines)
+        {
+            Console.Enqueue(line);
+        }
+        for (int i = 0; i < 5000 && !Console.Idle; i++)
+        {
+            EngineLoop.Step(0.05f, Console.RunPending);
+        }
+        EngineLoop.Step(0.05f, Console.RunPending);
     }
 
     public static void Frames(int count, float dt = 0.05f)

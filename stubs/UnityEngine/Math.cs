@@ -37,7 +37,7 @@ namespace UnityEngine
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
             t = Mathf.Clamp01(t);
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+            return a * (1 - t) + b * t;
         }
 
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);

@@ -1,0 +1,160 @@
+using System.Collections.Generic;
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// A participant's jobs through the participant scene as a host: log in (J6), tutorial (J7), begin
+/// (J8), rank (J9), submit and wait (J10), end (J13) and mute (J14).
+/// </summary>
+public class ParticipantTests
+{
+    static SessionSettings Set(int rounds, int responses, bool useFlips = false, int flips = 4)
+    {
+        SessionSettings set = new SessionSettings { numRounds = rounds, responsesPerRound = responses, useFlips = useFlips };
+        foreach (string text in new[] { "Animals", "Fruits" })
+        {
+            set.questions.Add(new Question { settings = new QuestionSettings { text = text, objects = new List<string> { text + "A", text + "B", text + "C", text + "D" }, flipsPerRound = new List<int> { flips, 2, 1 } } });
+        }
+        return set;
+    }
+
+    static FlipChartController Screen => GameObject.Find("QuestionScreen")?.GetComponent<FlipChartController>();
+
+    static GameStateInterface GameState => GameObject.Find("GameStateInterface(Clone)").GetComponent<GameStateInterface>();
+
+    static List<string> OnScreen(FlipChartController flipChart)
+    {
+        return flipChart.listController.GetComponentsInChildren<ListElement>().Select(e => e.name).ToList();
+    }
+
+    /// <summary>
+    /// Starts a host on the set and logs in as ann.
+    /// </summary>
+    static FlipChartController LogIn(SessionSettings set)
+    {
+        TestWorld.Reset(set);
+        EngineLoop.Load(() => ParticipantScene.Build());
+        TestWorld.Run("gui Host (Server + Client)");
+        TestWorld.Until(() => EngineConsole.FindNamed("Log In").GetComponent<Button>().interactable);
+        TestWorld.Run("type Username ann", "click Log In");
+        return Screen;
+    }
+
+    /// <summary>
+    /// Logs in, watches the tutorial, begins and gets started on page 0.
+    /// </summary>
+    static FlipChartController Ranking(SessionSettings set)
+    {
+        FlipChartController flipChart = LogIn(set);
+        TestWorld.Run("click Show Animation");
+        TestWorld.Until(() => flipChart.buttonController.beginButton.interactable);
+        TestWorld.Run("click Begin", "wait 2", "click Get Started");
+        return flipChart;
+    }
+
+    [Fact]
+    public void LogInWritesTheUserAndHandsItToTheQuestionScreen()
+    {
+        FlipChartController flipChart = LogIn(Set(1, 1));
+        Assert.Equal("ann", flipChart.user.username);
+        Assert.Equal(flipChart.user.uniqueID, (string)TestWorld.Stored()["users"]["ann"]["uniqueID"]);
+        Assert.Equal("Example Question", EngineConsole.FindNamed("Round Front").GetComponent<TMPro.TMP_Text>().text);
+    }
+
+    [Fact]
+    public void TutorialCursorReordersTheExampleThenBeginOpens()
+    {
+        FlipChartController flipChart = LogIn(Set(1, 1));
+        Assert.False(flipChart.buttonController.beginButton.interactable);
+        TestWorld.Run("click Show Animation");
+        TestWorld.Until(() => flipChart.buttonController.beginButton.interactable);
+        TestWorld.Frames(2);
+        Assert.Equal(flipChart.exampleQuestionDesiredOrder, OnScreen(flipChart));
+    }
+
+    [Fact]
+    public void BeginLoadsTheFirstPage()
+    {
+        FlipChartController flipChart = LogIn(Set(2, 1));
+        TestWorld.Run("click Show Animation");
+        TestWorld.Until(() => flipChart.buttonController.beginButton.interactable);
+        TestWorld.Run("click Begin", "wait 2");
+
+        string screen = EngineConsole.Screen();
+        Assert.Contains("Question Front: Q1: Animals", screen);
+        Assert.Contains("Round Front: Round 1", screen);
+        Assert.Contains("Instruction Text: Using no more than <b>4 moves</b>", screen);
+        Assert.Equal(4, flipChart.progressBar.progressLine.childCount);
+        Assert.Equal(new[] { "AnimalsA", "AnimalsB", "AnimalsC", "AnimalsD" }, OnScreen(flipChart).OrderBy(s => s));
+        TestWorld.Run("click Get Started");
+        Assert.True(flipChart.buttonController.submitButton.interactable);
+    }
+
+    [Fact]
+    public void DragsAreCountedLimitedAndUndone()
+    {
+        FlipChartController flipChart = Ranking(Set(1, 1, false, 1));
+        List<string> start = OnScreen(flipChart);
+        TestWorld.Run("drag Tile(Clone)#3 Tile(Clone)#0");
+        List<string> moved = OnScreen(flipChart);
+        Assert.Equal(start[3], moved[0]);
+        Assert.Contains("Front Label#0: 1) " + start[3], EngineConsole.Screen());
+        Assert.Contains("Counter Text: 0 Moves Remaining", EngineConsole.Screen());
+
+        TestWorld.Run("drag Tile(Clone)#3 Tile(Clone)#1");
+        Assert.Equal(moved, OnScreen(flipChart));
+
+        TestWorld.Run("click Undo");
+        Assert.Equal(start, OnScreen(flipChart));
+
+        flipChart = Ranking(Set(1, 1, true, 1));
+        start = OnScreen(flipChart);
+        TestWorld.Run("drag Tile(Clone)#0 Tile(Clone)#3");
+        Assert.Equal(new[] { start[1], start[0], start[2], start[3] }, OnScreen(flipChart));
+        Assert.Contains("Counter Text: 0 Flips Remaining", EngineConsole.Screen());
+    }
+
+    [Fact]
+    public void SubmitSendsTheRankingAndWaitsForTheNextPage()
+    {
+        FlipChartController flipChart = Ranking(Set(2, 2));
+        TestWorld.Run("drag Tile(Clone)#2 Tile(Clone)#0");
+        List<string> ranked = OnScreen(flipChart);
+        TestWorld.Run("click Submit", "wait 1");
+        Assert.Equal(ranked, GameState.pageRankings[0]);
+        Assert.Equal(1, GameState.activePageID);
+
+        TestWorld.Run("click Get Started", "wait 46");
+        Assert.Equal(1, GameState.responsesReceivedToPage[1]);
+        Assert.True(flipChart.waitScreen.gameObject.activeSelf);
+        Assert.Contains("Wait Text: Waiting for 1 more responses...", EngineConsole.Screen());
+
+        NetworkClient.Send(new Messager.RankingMessage { ranking = ranked, shownRanking = ranked, user = new User { username = "bob", uniqueID = "2" }, round = 0 });
+        TestWorld.Run("wait 2");
+        Assert.False(flipChart.waitScreen.gameObject.activeSelf);
+        Assert.Contains("Round Front: Round 2", EngineConsole.Screen());
+    }
+
+    [Fact]
+    public void EndScreenFollowsTheLastPage()
+    {
+        FlipChartController flipChart = Ranking(Set(1, 1));
+        TestWorld.Run("click Submit", "wait 1", "click Get Started", "click Submit", "wait 1");
+        Assert.Contains("End Text: Thank you", EngineConsole.Screen());
+        Assert.False(flipChart.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void MuteTogglesTheAudioSource()
+    {
+        LogIn(Set(1, 1));
+        AudioSource audio = GameObject.Find("Audio Source").GetComponent<AudioSource>();
+        TestWorld.Run("click Mute");
+        Assert.True(audio.mute);
+        TestWorld.Run("click Mute");
+        Assert.False(audio.mute);
+    }
+}
