@@ -1,7 +1,8 @@
 // Stand-in for the Mirror networking library's serialization: NetworkWriter and NetworkReader write the
 // built-in types, lists and arrays, and every other type through the project's own
 // WriteX(this NetworkWriter, T) / ReadX(this NetworkReader) extension methods, found by their types;
-// other structs and classes (messages) are their public fields in order.
+// other structs and classes (messages) are their public fields in order. What goes to
+// the project's methods has a null flag before it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -184,7 +185,14 @@ namespace Mirror
             else if (type == typeof(uint)) w.WriteUInt((uint)value);
             else if (type == typeof(string)) w.WriteString((string)value);
             else if (type.IsEnum) w.WriteInt(Convert.ToInt32(value));
-            else if (writers.TryGetValue(type, out MethodInfo m)) m.Invoke(null, new[] { w, value });
+            else if (writers.TryGetValue(type, out MethodInfo m))
+            {
+                w.WriteBool(value != null);
+                if (value != null)
+                {
+                    m.Invoke(null, new[] { w, value });
+                }
+            }
             else if (type.IsArray)
             {
                 Array a = (Array)value;
@@ -230,7 +238,7 @@ namespace Mirror
             if (type == typeof(uint)) return r.ReadUInt();
             if (type == typeof(string)) return r.ReadString();
             if (type.IsEnum) return Enum.ToObject(type, r.ReadInt());
-            if (readers.TryGetValue(type, out MethodInfo m)) return m.Invoke(null, new object[] { r });
+            if (readers.TryGetValue(type, out MethodInfo m)) return r.ReadBool() ? m.Invoke(null, new object[] { r }) : null;
             if (type.IsArray)
             {
                 int n = r.ReadInt();
