@@ -11,6 +11,22 @@ public class NetworkHUD : NetworkManagerHUD
         manager = GetComponent<NetworkManager>();
     }
 
+    /// <summary>
+    /// Shows the start buttons until it is connected or serving, then the status; and the stop buttons.
+    /// </summary>
+    void OnGUI()
+    {
+        if (!NetworkClient.isConnected && !NetworkServer.active)
+        {
+            StartButtons();
+        }
+        else
+        {
+            StatusLabels();
+        }
+        StopButtons();
+    }
+
     // Copy Paste of a Mirror function, used to create 
     // button in place of OnGui logic of a log-in screen
     void StartButtons()
