@@ -39,7 +39,7 @@ public class GameStateInterface : NetworkBehaviour
 
     // data that is consistent across the whole session, stored by host
 
-    public readonly List<QuestionResponse> questionResponses = new List<QuestionResponse>();
+    public readonly SyncList<QuestionResponse> questionResponses = new SyncList<QuestionResponse>();
     public readonly List<ConfidenceResponse> confidenceResponses = new List<ConfidenceResponse>();
 
     // declarations

@@ -207,6 +207,7 @@ namespace ExtensionMethods
         public static void WriteSessionSettings(this NetworkWriter writer, SessionSettings s)
         {
             writer.WriteList(s.questions);
+            writer.WriteBool(s.useFlips);
             writer.WriteBool(s.serialLoad);
             writer.WriteInt(s.responsesPerRound);
             writer.WriteInt(s.numRounds);
@@ -222,6 +223,7 @@ namespace ExtensionMethods
         {
             SessionSettings s = new SessionSettings();
             s.questions = reader.ReadList<Question>();
+            s.useFlips = reader.ReadBool();
             s.serialLoad = reader.ReadBool();
             s.responsesPerRound = reader.ReadInt();
             s.numRounds = reader.ReadInt();
