@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Mirror;
+using Newtonsoft.Json.Linq;
+using Tamarin.FirebaseX;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The server's jobs, J2 to J5, through the participant scene and its HUD. The network outlives
+/// EngineLoop.Reset, so each test stops it after, and deletes its database file.
+/// </summary>
+public class NetworkTests : IDisposable
+{
+    public void Dispose()
+    {
+        UnityEngine.Object.FindObjectOfType<NetworkManager>()?.StopHost();
+        File.Delete(Environment.GetEnvironmentVariable("FLIPCHART_DATABASE"));
+    }
+
+    static readonly List<string> Animals = new List<string> { "Elephant", "Horse", "Dog" };
+
+    static SessionSettings Session(AggregationMechanism mechanism, bool serialLoad)
+    {
+        SessionSettings s = new SessionSettings { aggregationMechanism = mechanism, serialLoad = serialLoad, useFlips = true, responsesPerRound = 2, numRounds = 2 };
+        s.questions.Add(new Question { settings = new QuestionSettings { text = "Animals", objects = Animals, flipsPerRound = new List<int> { 2, 1 } } });
+        s.questions.Add(new Question { settings = new QuestionSettings { text = "Fruits", objects = new List<string> { "Kiwi", "Apple" }, flipsPerRound = new List<int> { 1, 1 } } });
+        return s;
+    }
+
+    /// <summary>
+    /// Empties the world, gives the test its own database file holding the set, and its own port.
+    /// </summary>
+    static void Prepare(int port, SessionSettings set)
+    {
+        EngineLoop.Reset();
+        Environment.SetEnvironmentVariable("FLIPCHART_DATABASE", Path.Combine(Path.GetTempPath(), $"flipchart-{Guid.NewGuid():N}.json"));
+        Environment.SetEnvironmentVariable("FLIPCHART_PORT", port.ToString());
+        new FirebaseDatabase().SetRawAsync("questionSet", set).Wait();
+    }
+
+    /// <summary>
+    /// Builds the participant scene, presses a HUD button, and runs frames until the game state is
+    /// there with its pages.
+    /// </summary>
+    static GameStateInterface Start(string button)
+    {
+        EngineLoop.Load(() => ParticipantScene.Build());
+        EngineConsole console = new EngineConsole(null);
+        GameStateInterface gameState = null;
+        console.Execute("gui " + button);
+        StepUntil(() =>
+        {
+            if (button == "Client" && !NetworkClient.active)
+            {
+                console.Execute("gui Client");
+            }
+            gameState = GameObject.Find("GameStateInterface(Clone)")?.GetComponent<GameStateInterface>();
+            return gameState != null && gameState.pageSettings.Count > 0 && (button == "Server Only" || LocalPlayer() != null);
+        });
+        EngineLoop.Step(0.02f);
+        return gameState;
+    }
+
+    static void StepUntil(Func<bool> condition)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
+            EngineLoop.Step(0.02f);
+            Thread.Sleep(5);
+        }
+    }
+
+    static Player LocalPlayer()
+    {
+        return EngineLoop.Roots().Select(r => r.GetComponent<Player>()).FirstOrDefault(p => p != null && p.isLocalPlayer);
+    }
+
+    static User Named(string id)
+    {
+        return new User { username = id, uniqueID = id };
+    }
+
+    static JToken Backup(GameStateInterface gameState, string part)
+    {
+        return JToken.Parse(new FirebaseDatabase().QueryAsync($"Sessions/{gameState.sessionID}/{part}").Result);
+    }
+
+    [Fact]
+    public void ServerLoadsTheSetIntoPagesByRoundOrByQuestion()
+    {
+        foreach (bool serialLoad in new[] { false, true })
+        {
+            SessionSettings set = Session(AggregationMechanism.full, serialLoad);
+            Prepare(7811 + (serialLoad ? 1 : 0), set);
+            GameStateInterface gameState = Start("Server Only");
+            PageQueue queue = new PageQueue(set);
+
+            Assert.True(gameState.isServer);
+            Assert.NotNull(GameObject.Find("DatabaseAccessor(Clone)"));
+            Assert.Contains("[gui label] <b>Server</b>", EngineConsole.Screen());
+            Assert.Equal(queue.questions.Select(q => q.settings.text), gameState.pageSettings.Select(s => s.text));
+            Assert.Equal(queue.rounds, gameState.pageRounds);
+            Assert.Equal(queue.questions.Select(q => set.questions.IndexOf(q)), gameState.pageQuestionIDs);
+            Assert.Equal(queue.questions.Select(q => q.settings.objects), gameState.pageRankings);
+
+            new EngineConsole(null).Execute("gui Stop Server");
+            EngineLoop.Step(0.02f);
+            Assert.False(NetworkServer.active);
+            Dispose();
+        }
+    }
+
+    [Fact]
+    public void RankingsCountRankAndOpenTheNextPage()
+    {
+        Prepare(7813, Session(AggregationMechanism.hyperswarm, true));
+        GameStateInterface gameState = Start("Host (Server + Client)");
+        Player player = LocalPlayer();
+
+        player.LogRankingMessage(new QuestionResponse(0, Named("a"), new List<string> { "Dog", "Horse", "Elephant" }, Animals));
+        Assert.Equal(1, gameState.responsesReceivedToPage[0]);
+        Assert.Equal(0, gameState.activePageID);
+
+        player.LogRankingMessage(new QuestionResponse(0, Named("b"), new List<string> { "Horse", "Dog", "Elephant" }, Animals));
+        Assert.Equal(2, gameState.responsesReceivedToPage[0]);
+        Assert.Equal(new[] { "Dog", "Horse", "Elephant" }, gameState.pageRankings[0]);
+        Assert.Equal(new[] { 0, 1, 1 }, gameState.itemRankCounter[0].Take(3));
+        Assert.Equal(new[] { "a", "b" }, gameState.userOrdersByQuestion[0].OrderBy(u => u));
+        Assert.Equal(1, gameState.activePageID);
+        Assert.Equal(new[] { "a", "b" }, Backup(gameState, "QuestionResponses").Select(r => (string)r["user"]["uniqueID"]));
+    }
+
+    [Fact]
+    public void ConfidenceIsKeptAndBackedUp()
+    {
+        Prepare(7814, Session(AggregationMechanism.full, false));
+        GameStateInterface gameState = Start("Host (Server + Client)");
+
+        LocalPlayer().LogConfidenceMessage(new ConfidenceResponse(0, Named("a"), new List<float> { 0.75f }));
+
+        Assert.Equal(new[] { 0.75f }, gameState.confidenceResponses.Single().responses);
+        Assert.Equal(0.75f, (float)Backup(gameState, "ConfidenceResponses")[0]["responses"][0]);
+    }
+
+    [Fact]
+    public void RemoteParticipantGetsTheGroupRankingByEachMechanism()
+    {
+        foreach (AggregationMechanism mechanism in Enum.GetValues<AggregationMechanism>())
+        {
+            int port = 7820 + (int)mechanism;
+            Prepare(port, Session(mechanism, true));
+            ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Scenes.dll"));
+            info.ArgumentList.Add("participant");
+            Process server = Process.Start(info);
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
+            server.StandardInput.WriteLine("gui Server Only");
+            try
+            {
+                GameStateInterface gameState = Start("Client");
+                Assert.False(gameState.isServer);
+                Assert.True(gameState.sessionSettings.useFlips);
+
+                foreach (string id in new[] { "a", "b", "c" })
+                {
+                    NetworkClient.Send(new Messager.RankingMessage { user = Named(id), round = 0, ranking = new List<string> { "Dog", "Horse", "Elephant" }, shownRanking = Animals });
+                }
+                StepUntil(() => gameState.responsesReceivedToPage[0] == 3);
+
+                List<string> ranking = gameState.GetPageRanking(1, Named("a"));
+                Assert.Equal(Animals.OrderBy(a => a), ranking.OrderBy(a => a));
+            }
+            finally
+            {
+                server.Kill(true);
+                server.WaitForExit();
+                Dispose();
+            }
+        }
+    }
+}
