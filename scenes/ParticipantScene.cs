@@ -216,6 +216,7 @@ public static class ParticipantScene
         Button("Submit Confidence", followUp.transform, flipChart.SubmitConfidencePage, 300, 150);
 
         ScaledRankingController scaled = Make("Scaled Ranking", followUp.transform, 0, 0, 600, 300).AddComponent<ScaledRankingController>();
+        followUp.scaledRanking = scaled;
         scaled.minRankingDifference = 0.05f;
         scaled.slideArea = (RectTransform)Make("Slide Area", scaled.transform, -250, -60, 20, 200).transform;
         scaled.sliderParent = Make("Slider Parent", scaled.transform).transform;

@@ -11,7 +11,7 @@ using Xunit;
 /// </summary>
 public class ParticipantTests
 {
-    static SessionSettings Set(int rounds, int responses, bool useFlips = false, int flips = 4)
+    internal static SessionSettings Set(int rounds, int responses, bool useFlips = false, int flips = 4)
     {
         SessionSettings set = new SessionSettings { numRounds = rounds, responsesPerRound = responses, useFlips = useFlips };
         foreach (string text in new[] { "Animals", "Fruits" })
@@ -23,9 +23,9 @@ public class ParticipantTests
 
     static FlipChartController Screen => GameObject.Find("QuestionScreen")?.GetComponent<FlipChartController>();
 
-    static GameStateInterface GameState => GameObject.Find("GameStateInterface(Clone)").GetComponent<GameStateInterface>();
+    internal static GameStateInterface GameState => GameObject.Find("GameStateInterface(Clone)").GetComponent<GameStateInterface>();
 
-    static List<string> OnScreen(FlipChartController flipChart)
+    internal static List<string> OnScreen(FlipChartController flipChart)
     {
         return flipChart.listController.GetComponentsInChildren<ListElement>().Select(e => e.name).ToList();
     }
@@ -46,7 +46,7 @@ public class ParticipantTests
     /// <summary>
     /// Logs in, watches the tutorial, begins and gets started on page 0.
     /// </summary>
-    static FlipChartController Ranking(SessionSettings set)
+    internal static FlipChartController Ranking(SessionSettings set)
     {
         FlipChartController flipChart = LogIn(set);
         TestWorld.Run("click Show Animation");

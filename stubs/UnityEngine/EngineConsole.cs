@@ -139,7 +139,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Debug.LogError($"{line}: {e.Message}");
+                Debug.LogError($"{line}: {e}");
             }
         }
 
