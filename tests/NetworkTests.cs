@@ -33,10 +33,12 @@ public class NetworkTests : IDisposable
     }
 
     /// <summary>
-    /// Empties the world, gives the test its own database file holding the set, and its own port.
+    /// Stops what an earlier test left running, empties the world, and gives the test its own
+    /// database file holding the set, and its own port.
     /// </summary>
     static void Prepare(int port, SessionSettings set)
     {
+        new GameObject("Stopper").AddComponent<NetworkManager>().StopHost();
         EngineLoop.Reset();
         Environment.SetEnvironmentVariable("FLIPCHART_DATABASE", Path.Combine(Path.GetTempPath(), $"flipchart-{Guid.NewGuid():N}.json"));
         Environment.SetEnvironmentVariable("FLIPCHART_PORT", port.ToString());
