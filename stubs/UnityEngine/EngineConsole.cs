@@ -65,7 +65,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Runs the commands that are due in this frame.
+        /// Runs the command that is due in this frame, one a frame as a person would.
         /// </summary>
         public void RunPending()
         {
@@ -86,6 +86,10 @@ namespace UnityEngine
                     return;
                 }
                 Execute(line);
+                if (!line.StartsWith("wait"))
+                {
+                    return;
+                }
             }
         }
 
