@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Mirror;
 using Newtonsoft.Json.Linq;
 using Tamarin.FirebaseX;
@@ -33,19 +32,6 @@ public class NetworkTests : IDisposable
     }
 
     /// <summary>
-    /// Stops what an earlier test left running, empties the world, and gives the test its own
-    /// database file holding the set, and its own port.
-    /// </summary>
-    static void Prepare(int port, SessionSettings set)
-    {
-        new GameObject("Stopper").AddComponent<NetworkManager>().StopHost();
-        EngineLoop.Reset();
-        Environment.SetEnvironmentVariable("FLIPCHART_DATABASE", Path.Combine(Path.GetTempPath(), $"flipchart-{Guid.NewGuid():N}.json"));
-        Environment.SetEnvironmentVariable("FLIPCHART_PORT", port.ToString());
-        new FirebaseDatabase().SetRawAsync("questionSet", set).Wait();
-    }
-
-    /// <summary>
     /// Builds the participant scene, presses a HUD button, and runs frames until the game state is
     /// there with its pages.
     /// </summary>
@@ -55,7 +41,7 @@ public class NetworkTests : IDisposable
         EngineConsole console = new EngineConsole(null);
         GameStateInterface gameState = null;
         console.Execute("gui " + button);
-        StepUntil(() =>
+        TestWorld.RealTimeUntil(() =>
         {
             if (button == "Client" && !NetworkClient.active)
             {
@@ -66,17 +52,6 @@ public class NetworkTests : IDisposable
         });
         EngineLoop.Step(0.02f);
         return gameState;
-    }
-
-    static void StepUntil(Func<bool> condition)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!condition())
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
-            EngineLoop.Step(0.02f);
-            Thread.Sleep(5);
-        }
     }
 
     static Player LocalPlayer()
@@ -100,7 +75,7 @@ public class NetworkTests : IDisposable
         foreach (bool serialLoad in new[] { false, true })
         {
             SessionSettings set = Session(AggregationMechanism.full, serialLoad);
-            Prepare(7811 + (serialLoad ? 1 : 0), set);
+            TestWorld.Reset(set);
             GameStateInterface gameState = Start("Server Only");
             PageQueue queue = new PageQueue(set);
 
@@ -122,7 +97,7 @@ public class NetworkTests : IDisposable
     [Fact]
     public void RankingsCountRankAndOpenTheNextPage()
     {
-        Prepare(7813, Session(AggregationMechanism.hyperswarm, true));
+        TestWorld.Reset(Session(AggregationMechanism.hyperswarm, true));
         GameStateInterface gameState = Start("Host (Server + Client)");
         Player player = LocalPlayer();
 
@@ -142,7 +117,7 @@ public class NetworkTests : IDisposable
     [Fact]
     public void ConfidenceIsKeptAndBackedUp()
     {
-        Prepare(7814, Session(AggregationMechanism.full, false));
+        TestWorld.Reset(Session(AggregationMechanism.full, false));
         GameStateInterface gameState = Start("Host (Server + Client)");
 
         LocalPlayer().LogConfidenceMessage(new ConfidenceResponse(0, Named("a"), new List<float> { 0.75f }));
@@ -156,19 +131,8 @@ public class NetworkTests : IDisposable
     {
         foreach (AggregationMechanism mechanism in Enum.GetValues<AggregationMechanism>())
         {
-            int port = 7820 + (int)mechanism;
-            Prepare(port, Session(mechanism, true));
-            ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Scenes.dll"));
-            info.ArgumentList.Add("participant");
-            Process server = Process.Start(info);
-            server.BeginOutputReadLine();
-            server.BeginErrorReadLine();
+            TestWorld.Reset(Session(mechanism, true));
+            Process server = TestWorld.Scene("participant");
             server.StandardInput.WriteLine("gui Server Only");
             try
             {
@@ -180,7 +144,7 @@ public class NetworkTests : IDisposable
                 {
                     NetworkClient.Send(new Messager.RankingMessage { user = Named(id), round = 0, ranking = new List<string> { "Dog", "Horse", "Elephant" }, shownRanking = Animals });
                 }
-                StepUntil(() => gameState.responsesReceivedToPage[0] == 3);
+                TestWorld.RealTimeUntil(() => gameState.responsesReceivedToPage[0] == 3);
 
                 List<string> ranking = gameState.GetPageRanking(1, Named("a"));
                 Assert.Equal(Animals.OrderBy(a => a), ranking.OrderBy(a => a));

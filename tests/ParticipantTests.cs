@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mirror;
@@ -33,11 +34,12 @@ public class ParticipantTests
     /// <summary>
     /// Starts a host on the set and logs in as ann.
     /// </summary>
-    static FlipChartController LogIn(SessionSettings set)
+    static FlipChartController LogIn(SessionSettings set, Action hosting = null)
     {
         TestWorld.Reset(set);
         EngineLoop.Load(() => ParticipantScene.Build());
         TestWorld.Run("gui Host (Server + Client)");
+        hosting?.Invoke();
         TestWorld.Until(() => EngineConsole.FindNamed("Log In").GetComponent<Button>().interactable);
         TestWorld.Run("type Username ann", "click Log In");
         return Screen;
@@ -46,9 +48,9 @@ public class ParticipantTests
     /// <summary>
     /// Logs in, watches the tutorial, begins and gets started on page 0.
     /// </summary>
-    internal static FlipChartController Ranking(SessionSettings set)
+    internal static FlipChartController Ranking(SessionSettings set, Action hosting = null)
     {
-        FlipChartController flipChart = LogIn(set);
+        FlipChartController flipChart = LogIn(set, hosting);
         TestWorld.Run("click Show Animation");
         TestWorld.Until(() => flipChart.buttonController.beginButton.interactable);
         TestWorld.Run("click Begin", "wait 2", "click Get Started");

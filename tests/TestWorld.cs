@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using Mirror;
 using Newtonsoft.Json.Linq;
@@ -19,10 +21,7 @@ public static class TestWorld
     /// </summary>
     public static void Reset(SessionSettings set = null)
     {
-        if (NetworkServer.active || NetworkClient.active)
-        {
-            UnityEngine.Object.FindObjectOfType<NetworkManager>()?.StopHost();
-        }
+        new GameObject("Stopper").AddComponent<NetworkManager>().StopHost();
         EngineLoop.Reset();
         Console = new EngineConsole(null);
         Database = Path.Combine(Path.GetTempPath(), $"flipchart-test-{Guid.NewGuid():N}.json");
@@ -70,6 +69,44 @@ public static class TestWorld
         if (!condition())
         {
             throw new TimeoutException("condition never held");
+        }
+    }
+
+    /// <summary>
+    /// Starts the scenes program in a process of its own, on this test's database and port; each
+    /// line it prints goes to output.
+    /// </summary>
+    public static Process Scene(string name, ConcurrentQueue<string> output = null)
+    {
+        ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true
+        };
+        info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Scenes.dll"));
+        info.ArgumentList.Add(name);
+        Process process = Process.Start(info);
+        process.OutputDataReceived += (sender, e) => output?.Enqueue(e.Data);
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        return process;
+    }
+
+    /// <summary>
+    /// Runs frames in real time until the condition holds, for work that crosses processes.
+    /// </summary>
+    public static void RealTimeUntil(Func<bool> condition, double seconds = 30)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > seconds)
+            {
+                throw new TimeoutException("condition never held");
+            }
+            EngineLoop.Step(0.02f);
+            System.Threading.Thread.Sleep(5);
         }
     }
 
