@@ -18,14 +18,11 @@ namespace Mirror
     public static class Channels
     {
         public const int Reliable = 0;
-        public const int Unreliable = 1;
     }
 
     public enum SceneOperation
     {
-        Normal,
-        LoadAdditive,
-        UnloadAdditive
+        Normal
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -249,7 +249,7 @@ namespace Mirror
             }
             else
             {
-                Debug.LogWarning($"Server: no handler for {type}");
+                Debug.Log($"Server: no handler for {type}");
             }
         }
 

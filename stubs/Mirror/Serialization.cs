@@ -63,11 +63,6 @@ namespace Mirror
             }
         }
 
-        public void WriteArray<T>(T[] array)
-        {
-            WriteList(array?.ToList());
-        }
-
         public void Write<T>(T value)
         {
             Serializers.Write(this, typeof(T), value);
@@ -108,11 +103,6 @@ namespace Mirror
                 list.Add(Read<T>());
             }
             return list;
-        }
-
-        public T[] ReadArray<T>()
-        {
-            return ReadList<T>()?.ToArray();
         }
 
         public T Read<T>()

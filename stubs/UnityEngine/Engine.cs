@@ -24,11 +24,6 @@ namespace UnityEngine
             Console.Error.WriteLine(message);
         }
 
-        public static void LogWarning(object message)
-        {
-            Console.Error.WriteLine("Warning: " + message);
-        }
-
         public static void LogError(object message)
         {
             Console.Error.WriteLine("Error: " + message);
@@ -126,9 +121,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => parameters[name] = value;
         public void SetInteger(string name, int value) => parameters[name] = value;
         public void SetTrigger(string name) => parameters[name] = true;
-        public void ResetTrigger(string name) => parameters[name] = false;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
-        public int GetInteger(string name) => parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
     }
 
     public struct AnimatorStateInfo
@@ -185,11 +177,9 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public bool mute;
-        public AudioClip lastPlayed;
 
         public void PlayOneShot(AudioClip clip)
         {
-            lastPlayed = clip;
         }
     }
 

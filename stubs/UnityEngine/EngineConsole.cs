@@ -298,7 +298,7 @@ namespace UnityEngine
             PointerEventData At(Vector3 p)
             {
                 Input.mousePosition = p;
-                return new PointerEventData(EventSystem.current) { position = p, pressPosition = from };
+                return new PointerEventData(EventSystem.current) { position = p };
             }
 
             /// <summary>

@@ -32,8 +32,6 @@ namespace UnityEngine
         internal static float deltaTime = 1f / 60f;
         internal static int frameCount;
 
-        public static SynchronizationContext Context => context;
-
         /// <summary>
         /// Empties the scene and the clock, for a fresh start in the same process.
         /// </summary>
@@ -257,11 +255,6 @@ namespace UnityEngine
             coroutines.Add(c);
             Advance(c);
             return c;
-        }
-
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            coroutines.RemoveAll(c => c.owner == (Object)owner);
         }
 
         static void Advance(Coroutine c)

@@ -57,10 +57,8 @@ namespace UnityEngine
         }
 
         public static Vector2 zero => new Vector2(0, 0);
-        public static Vector2 one => new Vector2(1, 1);
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
 
         public override string ToString() => $"({x:0.00}, {y:0.00})";
     }
@@ -114,11 +112,6 @@ namespace UnityEngine
             t = Mathf.Clamp01(t);
             return new Color(from.r + (to.r - from.r) * t, from.g + (to.g - from.g) * t, from.b + (to.b - from.b) * t, from.a + (to.a - from.a) * t);
         }
-
-        public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
-        public static bool operator !=(Color x, Color y) => !(x == y);
-        public override bool Equals(object o) => o is Color c && this == c;
-        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
     }
 
     public struct Rect
@@ -161,15 +154,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random rng = new System.Random();
-
-        /// <summary>
-        /// Seeds the generator, as the engine's Random.InitState does.
-        /// </summary>
-        public static void InitState(int seed)
-        {
-            rng = new System.Random(seed);
-        }
+        static readonly System.Random rng = new System.Random();
 
         /// <summary>
         /// An int in [min, max), or min when the range is empty.

@@ -255,11 +255,6 @@ namespace UnityEngine
             return default;
         }
 
-        public bool CompareTag(string t)
-        {
-            return tag == t;
-        }
-
         /// <summary>
         /// The first active object in the scene with this name, in hierarchy order.
         /// </summary>
@@ -320,29 +315,14 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled => isEnabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
     {
-        public Coroutine StartCoroutine(IEnumerator routine)
-        {
-            return EngineLoop.StartCoroutine(routine, this, null);
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineLoop.StopCoroutines(this);
-        }
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new()
-        {
-            return new T();
-        }
     }
 
     public class Coroutine

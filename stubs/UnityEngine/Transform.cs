@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -13,8 +13,6 @@ namespace UnityEngine
         public Vector3 localPosition;
         public Quaternion rotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
-
-        public Quaternion localRotation { get => rotation; set => rotation = value; }
 
         public Vector3 position
         {
@@ -77,11 +75,6 @@ namespace UnityEngine
             }
         }
 
-        public Transform GetChild(int index)
-        {
-            return children[index];
-        }
-
         public Transform Find(string childName)
         {
             return children.Find(c => c.gameObject.name == childName && !c.destroyed);
@@ -103,11 +96,6 @@ namespace UnityEngine
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
 
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
         public Vector3 TransformPoint(Vector3 point)
         {
             return position + point;
@@ -127,11 +115,6 @@ namespace UnityEngine
         {
             position = newPosition;
             rotation = newRotation;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<Transform>(children).GetEnumerator();
         }
     }
 

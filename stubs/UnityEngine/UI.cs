@@ -19,7 +19,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
         public void Invoke()
         {
@@ -37,7 +36,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
 
         public void Invoke(T0 arg0)
         {
@@ -105,7 +103,6 @@ namespace UnityEngine.UI
 
     public class ScrollRect : MonoBehaviour
     {
-        public RectTransform content;
     }
 
     /// <summary>
@@ -144,7 +141,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public Vector2 position;
-        public Vector2 pressPosition;
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
