@@ -146,8 +146,8 @@ public class NetworkTests : IDisposable
                 }
                 TestWorld.RealTimeUntil(() => gameState.responsesReceivedToPage[0] == 3);
 
-                List<string> ranking = gameState.GetPageRanking(1, Named("a"));
-                Assert.Equal(Animals.OrderBy(a => a), ranking.OrderBy(a => a));
+                // Unanimous responses give their own order under every mechanism.
+                Assert.Equal(new[] { "Dog", "Horse", "Elephant" }, gameState.GetPageRanking(1, Named("a")));
             }
             finally
             {

@@ -98,13 +98,17 @@ public class ParticipantTests
     [Fact]
     public void DragsAreCountedLimitedAndUndone()
     {
-        FlipChartController flipChart = Ranking(Set(1, 1, false, 1));
+        SessionSettings set = Set(1, 1, false, 1);
+        set.questions[0].settings.showPoints = true;
+        FlipChartController flipChart = Ranking(set);
         List<string> start = OnScreen(flipChart);
         TestWorld.Run("drag Tile(Clone)#3 Tile(Clone)#0");
         List<string> moved = OnScreen(flipChart);
         Assert.Equal(start[3], moved[0]);
-        Assert.Contains("Front Label#0: 1) " + start[3], EngineConsole.Screen());
-        Assert.Contains("Counter Text: 0 Moves Remaining", EngineConsole.Screen());
+        string screen = EngineConsole.Screen();
+        Assert.Contains($"Front Label#0: 1) {start[3]}\nEffect Label#0: Win 100 Pts\nArrow Readout#0: 3\n", screen);
+        Assert.Contains("Effect Label#3: Win 40 Pts\nArrow Readout#3: 1\n", screen);
+        Assert.Contains("Counter Text: 0 Moves Remaining", screen);
 
         TestWorld.Run("drag Tile(Clone)#3 Tile(Clone)#1");
         Assert.Equal(moved, OnScreen(flipChart));
