@@ -152,6 +152,7 @@ public static class ParticipantScene
         Button("Show Group Ranking", instructions.transform, flipChart.ShowGroupRanking, 220, -20);
         buttons.submitButton = Button("Submit", screen.transform, flipChart.SubmitRanking, 350, -100);
         list.undoButton = Button("Undo", screen.transform, list.Undo, 350, -140);
+        list.undoButton.interactable = false;
 
         CounterController counter = Make("Counter", screen.transform, 350, 100, 200, 30).AddComponent<CounterController>();
         Text("Counter Text", counter.transform);
