@@ -120,9 +120,7 @@ namespace Mirror
     {
         public NetworkIdentity netIdentity => GetComponent<NetworkIdentity>();
         public bool isServer => netIdentity != null && netIdentity.isServer;
-        public bool isClient => netIdentity != null && netIdentity.isClient;
         public bool isLocalPlayer => netIdentity != null && netIdentity.isLocalPlayer;
-        public uint netId => netIdentity != null ? netIdentity.netId : 0;
     }
 
     interface ISyncList
