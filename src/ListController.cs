@@ -43,6 +43,7 @@ public class ListController : MonoBehaviour
     {
         foreach (ListElement element in transform.GetComponentsInChildren<ListElement>())
         {
+            element.transform.SetParent(null);
             Destroy(element.gameObject);
         }
     }

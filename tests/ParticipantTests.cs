@@ -145,6 +145,23 @@ public class ParticipantTests
     }
 
     [Fact]
+    public void TimeRunningOutOpensTheNextPageWithItsOwnTiles()
+    {
+        SessionSettings set = Set(1, 1, true);
+        set.questions[1].settings.objects.RemoveAt(3);
+        FlipChartController flipChart = Ranking(set);
+        TestWorld.Run("drag Tile(Clone)#2 Tile(Clone)#0", "wait 46");
+        string screen = EngineConsole.Screen();
+        Assert.Contains("Question Front: Q2: Fruits", screen);
+        Assert.Equal(3, OnScreen(flipChart).Count);
+        Assert.Contains("Front Label#0: 1) ", screen);
+        Assert.Contains("Front Label#2: 3) ", screen);
+        Assert.Contains("Arrow Readout#0: \n", screen);
+        Assert.Contains("Undo [button off]", screen);
+        Assert.Contains("Counter Text: 4 Flips Remaining", screen);
+    }
+
+    [Fact]
     public void EndScreenFollowsTheLastPage()
     {
         FlipChartController flipChart = Ranking(Set(1, 1));
