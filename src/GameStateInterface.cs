@@ -418,15 +418,14 @@ public class GameStateInterface : NetworkBehaviour
         // made with replacement, so the same response can be picked more than once.
         var currentUserIdx = responsesToQuestion.FindIndex(o => o.user.uniqueID == user.uniqueID);
 
-        for (int i = 0; i < numberOfBootstrappingSamples; i++)
+        // With no responses nothing is drawn; a response that is the only one is drawn even when
+        // it is the requesting user's own.
+        for (int i = 0; i < numberOfBootstrappingSamples && responsesToQuestion.Count > 0; i++)
         {
-            // When the requesting user's response is the only one, every draw matches
-            // currentUserIdx and this loop never ends. When there are no responses, Range(0, 0)
-            // returns 0 and the index lookup below throws.
             var rndIdx = UnityEngine.Random.Range(0, responsesToQuestion.Count);
 
             // try again if the local user is selected
-            if (rndIdx == currentUserIdx)
+            if (rndIdx == currentUserIdx && responsesToQuestion.Count > 1)
             {
                 // Undoes the loop increment, so a rejected draw does not count toward the sample
                 // total.
@@ -574,9 +573,12 @@ public class GameStateInterface : NetworkBehaviour
             // choose an element in proportion to its counts
             int chosenObjectID = GetRandomWeightedIndex(rankCounts);
 
+            // no positive count left: draw uniformly from the items not yet placed
             if (chosenObjectID == -1)
             {
                 Debug.Log("What");
+                List<int> unplaced = Enumerable.Range(0, numItems).Where(o => !newRanking.Contains(o)).ToList();
+                chosenObjectID = unplaced[UnityEngine.Random.Range(0, unplaced.Count)];
             }
 
 
@@ -669,11 +671,11 @@ public class GameStateInterface : NetworkBehaviour
         // locates userIDs listed prior to this user
         for (int i = 1; i < sessionSettings.hyperswarmSize+1; i++)
         {
-            // Adding Count before the modulo keeps the index non-negative, so the walk back wraps
+            // Adding Count after the modulo keeps the index non-negative, so the walk back wraps
             // around the list. With 4 users and idx 0, the offsets 1 and 2 give indices 3 and 2.
             // When hyperswarmSize is at least the list size, the list repeats and includes the
             // user themself.
-            int userIdx = (idx - i + userOrdersByQuestion[questionID].Count) % userOrdersByQuestion[questionID].Count;
+            int userIdx = ((idx - i) % userOrdersByQuestion[questionID].Count + userOrdersByQuestion[questionID].Count) % userOrdersByQuestion[questionID].Count;
 
             userIDs.Add(userOrdersByQuestion[questionID][userIdx]);
         }
@@ -808,9 +810,9 @@ public class GameStateInterface : NetworkBehaviour
 
         foreach (string p in userOrdersByQuestion[questionID])
         {
-            // Range(0, Count) excludes Count, so nothing is inserted at the end. The list is
+            // Range(0, Count + 1) lets each user go anywhere, the end included. The list is
             // reassigned in full so the SyncList sends the change.
-            temp.Insert(UnityEngine.Random.Range(0, temp.Count), p);
+            temp.Insert(UnityEngine.Random.Range(0, temp.Count + 1), p);
         }
         userOrdersByQuestion[questionID] = temp;
 

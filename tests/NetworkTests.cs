@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Mirror;
 using Newtonsoft.Json.Linq;
 using Tamarin.FirebaseX;
@@ -105,6 +107,14 @@ public class NetworkTests : IDisposable
         Assert.Equal(1, gameState.responsesReceivedToPage[0]);
         Assert.Equal(0, gameState.activePageID);
 
+        // A lone response is drawn as its own bootstrap sample; a page with none gives no order.
+        gameState.sessionSettings.aggregationMechanism = AggregationMechanism.bootstrapping;
+        Task<List<string>> bootstrapped = Task.Run(() => gameState.GetPageRanking(1, Named("a")));
+        Assert.True(bootstrapped.Wait(5000));
+        Assert.Equal(new[] { "Dog", "Horse", "Elephant" }, bootstrapped.Result);
+        Assert.Empty(gameState.GetPageRanking(3, Named("a")));
+        gameState.sessionSettings.aggregationMechanism = AggregationMechanism.hyperswarm;
+
         player.LogRankingMessage(new QuestionResponse(0, Named("b"), new List<string> { "Horse", "Dog", "Elephant" }, Animals));
         Assert.Equal(2, gameState.responsesReceivedToPage[0]);
         Assert.Equal(new[] { "Dog", "Horse", "Elephant" }, gameState.pageRankings[0]);
@@ -112,6 +122,27 @@ public class NetworkTests : IDisposable
         Assert.Equal(new[] { "a", "b" }, gameState.userOrdersByQuestion[0].OrderBy(u => u));
         Assert.Equal(1, gameState.activePageID);
         Assert.Equal(new[] { "a", "b" }, Backup(gameState, "QuestionResponses").Select(r => (string)r["user"]["uniqueID"]));
+
+        // A swarm larger than the group wraps round it for either user.
+        gameState.sessionSettings.hyperswarmSize = 3;
+        Assert.Equal(gameState.pageRankings[0], gameState.GetPageRanking(1, Named("a")));
+        Assert.Equal(gameState.pageRankings[0], gameState.GetPageRanking(1, Named("b")));
+
+        // The shuffle can leave the first user anywhere, not only last.
+        MethodInfo randomize = typeof(GameStateInterface).GetMethod("RandomizeHyperswarmOrder", BindingFlags.NonPublic | BindingFlags.Instance);
+        bool firstNotLast = false;
+        for (int i = 0; i < 64; i++)
+        {
+            string first = gameState.userOrdersByQuestion[0][0];
+            randomize.Invoke(gameState, new object[] { 1 });
+            firstNotLast |= gameState.userOrdersByQuestion[0].Last() != first;
+        }
+        Assert.True(firstNotLast);
+
+        // Clipping that zeroes every count still places each item once.
+        gameState.sessionSettings.aggregationMechanism = AggregationMechanism.probabilistic;
+        gameState.sessionSettings.clipping = 0.6f;
+        Assert.Equal(Animals.OrderBy(a => a), gameState.GetPageRanking(1, Named("a")).OrderBy(a => a));
     }
 
     [Fact]
