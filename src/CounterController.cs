@@ -146,7 +146,7 @@ public class CounterController : MonoBehaviour
             }
         }
 
-        switch (flipsUsed > maxFlips)
+        switch (flipsUsed >= maxFlips)
         {
             case false:
                 text.text = $"{maxFlips - flipsUsed} {type} Remaining";

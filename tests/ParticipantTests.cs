@@ -108,7 +108,7 @@ public class ParticipantTests
         string screen = EngineConsole.Screen();
         Assert.Contains($"Front Label#0: 1) {start[3]}\nEffect Label#0: Win 100 Pts\nArrow Readout#0: 3\n", screen);
         Assert.Contains("Effect Label#3: Win 40 Pts\nArrow Readout#3: 1\n", screen);
-        Assert.Contains("Counter Text: 0 Moves Remaining", screen);
+        Assert.Contains("Counter Text: No Moves left", screen);
 
         TestWorld.Run("drag Tile(Clone)#3 Tile(Clone)#1");
         Assert.Equal(moved, OnScreen(flipChart));
@@ -120,7 +120,9 @@ public class ParticipantTests
         start = OnScreen(flipChart);
         TestWorld.Run("drag Tile(Clone)#0 Tile(Clone)#3");
         Assert.Equal(new[] { start[1], start[0], start[2], start[3] }, OnScreen(flipChart));
-        Assert.Contains("Counter Text: 0 Flips Remaining", EngineConsole.Screen());
+        Assert.Contains("Counter Text: No Flips left", EngineConsole.Screen());
+        TestWorld.Run("drag Tile(Clone)#1 Tile(Clone)#0", "click Undo");
+        Assert.Equal(new[] { start[1], start[0], start[2], start[3] }, OnScreen(flipChart));
     }
 
     [Fact]
