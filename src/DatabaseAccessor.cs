@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Mirror;
 using Newtonsoft.Json.Linq;
 using Tamarin.FirebaseX;
@@ -87,11 +88,11 @@ public class DatabaseAccessor : NetworkBehaviour
         await firebase.database.SetRawAsync("users/"+user.username, user);
     }
 
-    public bool UploadQuestionSet(SessionSettings questionSet)
+    public async Task<bool> UploadQuestionSet(SessionSettings questionSet)
     {
         string jsonQSet = JsonUtility.ToJson(questionSet);
         Debug.Log("Adding question object data: " + jsonQSet);
-        firebase.database.SetRawAsync("questionSet/", questionSet);
+        await firebase.database.SetRawAsync("questionSet/", questionSet);
         Debug.Log("Pushed");
         return true;
     }
