@@ -186,7 +186,7 @@ namespace ExtensionMethods
 
 
         // Question
-        public static void WriteSessionSettings(this NetworkWriter writer, Question q)
+        public static void WriteQuestion(this NetworkWriter writer, Question q)
         {
             writer.WriteQuestionSettings(q.settings);
             writer.WriteListOfQuestionResponses(q.responses);
