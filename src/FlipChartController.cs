@@ -430,9 +430,9 @@ public class FlipChartController : MonoBehaviour
 
         if (gameState.pageRounds[currentPage] > 0)
         {
-            // d is the number of moves between the user's last answer and the new group order. It
-            // is shown to the user later through SetPolledInstructions2.
-            int d = ListController.CalculateFlips(userResponsesToLastRound, newPageOrder);
+            // The number of moves between the user's last answer and the new group order. It is
+            // shown to the user later through SetPolledInstructions2.
+            int flipsMadeToUserRanking = ListController.CalculateFlips(userResponsesToLastRound, newPageOrder);
 
             string message = "USER RANKING OLD: ";
             foreach (string s in userResponsesToLastRound)
@@ -444,10 +444,10 @@ public class FlipChartController : MonoBehaviour
             {
                 message += $"\n   {s}";
             }
-            message += $"\n\n num Flips total: {d}";
+            message += $"\n\n num Flips total: {flipsMadeToUserRanking}";
             Debug.Log(message);
 
-            instructionController.SetPolledInstructions1(gameState.pageRounds[currentPage], gameState.GetNumResponsesInAggregation(currentPage), newPageOrder, gameState.GetPageFlips(currentPage), d);
+            instructionController.SetPolledInstructions1(gameState.pageRounds[currentPage], gameState.GetNumResponsesInAggregation(currentPage), newPageOrder, gameState.GetPageFlips(currentPage), flipsMadeToUserRanking);
         }
         else
         {

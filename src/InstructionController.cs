@@ -59,10 +59,10 @@ public class InstructionController : MonoBehaviour
             numFlipsMadeToUserRanking = numMoves;
         }
         // The singular is used only for exactly 1; 0 reads "0 moves".
-        string s1 = (numFlipsAvailable.ToString() + " " + ((numFlipsAvailable != 1) ? "moves" : "move"));
-        string s2 = (numFlipsMadeToUserRanking.ToString() + " " + ((numFlipsMadeToUserRanking != 1) ? "moves" : "move"));
-        string mainInstruction = "The group made <b>" + s2 + "</b> to your ranking last round.";
-        mainInstruction += "\nUsing no more than <b>" + s1 + "</b>, optimize the order of this ranking.";
+        string movesAvailable = (numFlipsAvailable.ToString() + " " + ((numFlipsAvailable != 1) ? "moves" : "move"));
+        string movesMade = (numFlipsMadeToUserRanking.ToString() + " " + ((numFlipsMadeToUserRanking != 1) ? "moves" : "move"));
+        string mainInstruction = "The group made <b>" + movesMade + "</b> to your ranking last round.";
+        mainInstruction += "\nUsing no more than <b>" + movesAvailable + "</b>, optimize the order of this ranking.";
         topInstructionText.text = mainInstruction;
     }
 

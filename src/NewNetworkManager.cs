@@ -246,13 +246,13 @@ public class NewNetworkManager : NetworkManager
     void OnServerGetConfidence(NetworkConnection conn, Messager.ConfidenceMessage msg)
     {
         Debug.Log($"Server Received Score from: {conn}\nMessage: {msg.confidence}, {DebugLogUtils.ListToItemizedString(msg.confidence)}");
-        ConfidenceResponse qR = new ConfidenceResponse(msg.round, msg.user, msg.confidence);
-        AddNewConfidenceMeasurement(qR);
+        ConfidenceResponse confidence = new ConfidenceResponse(msg.round, msg.user, msg.confidence);
+        AddNewConfidenceMeasurement(confidence);
     }
 
-    private void AddNewConfidenceMeasurement(ConfidenceResponse qR)
+    private void AddNewConfidenceMeasurement(ConfidenceResponse confidence)
     {
-        gameState.AddConfidence(qR);
+        gameState.AddConfidence(confidence);
     }
 
 }

@@ -59,11 +59,11 @@ public class PageQueue : ScriptableObject
         }
     }
 
-    void AddPageToQueue(Question q, int round, bool r)
+    void AddPageToQueue(Question q, int round, bool isReady)
     {
         questions.Add(q);
         rounds.Add(round);
-        ready.Add(r);
+        ready.Add(isReady);
     }
 
     public (Question, int, bool) GetPageFromQueue(int queueID)

@@ -184,12 +184,12 @@ public class ScaledRankingController : MonoBehaviour
         // their neighbouring sliders.
         for (int i = 0; i < sliders.Count; i++)
         {
-            Knob returnReference = sliders[i].GetComponent<Knob>();
+            Knob knob = sliders[i].GetComponent<Knob>();
 
             float minRank = (i > 0) ? sliders[i - 1].GetComponent<Knob>().rank + minRankingDifference : 0.0f;
             float maxRank = (i < sliders.Count - 1) ? sliders[i + 1].GetComponent<Knob>().rank - minRankingDifference : 1.0f;
 
-            returnReference.SetMinMaxRank(minRank, maxRank);
+            knob.SetMinMaxRank(minRank, maxRank);
         }
     }
 }
