@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Mirror;
-using Newtonsoft.Json.Linq;
 using Tamarin.FirebaseX;
 using Tamarin.Common;
 using UnityEngine;
@@ -84,7 +83,6 @@ public class DatabaseAccessor : NetworkBehaviour
         // The last-seen time is stored in UTC file-time ticks, so every client writes comparable
         // values.
         user.lastSeenTime = DateTime.Now.ToFileTimeUtc();	
-        string userJSON = JsonUtility.ToJson(user);	
         await firebase.database.SetRawAsync("users/"+user.username, user);
     }
 
@@ -129,7 +127,6 @@ public class DatabaseAccessor : NetworkBehaviour
     {
         var result = await firebase.database.QueryAsync("questionSet");
         Debug.Log("Received Questions: " + result);
-        JObject o = (JObject)JsonConvert.DeserializeObject(result);
 
         qSet = JsonConvert.DeserializeObject<SessionSettings>(result);
         PageQueue qQueue = new PageQueue(qSet);

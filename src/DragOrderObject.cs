@@ -13,8 +13,6 @@ public class DragOrderObject: MonoBehaviour, IPointerEnterHandler, IBeginDragHan
     {
         listController = GetComponentInParent<ListController>();
         container = GetComponentInParent<DragOrderContainer>();
-        // The computed half-height is not used anywhere after this point.
-        float objectSize = GetComponent<RectTransform>().rect.height / 2 ;
     }
 
     #region CodingJuice

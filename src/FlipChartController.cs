@@ -74,7 +74,7 @@ public class FlipChartController : MonoBehaviour
         counterController.Init();
         instructionController = GetComponentInChildren<InstructionController>();
         instructionController.Init();
-        gameState = GameObject.Find($"GameStateInterface(Clone)").GetComponent<GameStateInterface>();
+        gameState = GameObject.Find("GameStateInterface(Clone)").GetComponent<GameStateInterface>();
         animator = GetComponent<Animator>();
         waitScreen.gameObject.SetActive(false);
         audioSource = GameObject.Find("Audio Source").GetComponent<AudioSource>();

@@ -490,7 +490,7 @@ public class GameStateInterface : NetworkBehaviour
             // Builds a cumulative share of the positive weights and returns the first index whose
             // running sum reaches the random value. Weights 2,0,2 give thresholds 0.5 at index 0
             // and 1.0 at index 2.
-            rC += ((float)weights[i] / (float)rT);
+            rC += ((float)weights[i] / rT);
             if (rC >= rV) return i;
         }
 

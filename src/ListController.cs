@@ -196,7 +196,7 @@ public class ListController : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        currentOrder = GetComponentsInChildren<ListElement>().ToList().Select(o => o.name).ToList();
+        currentOrder = GetComponentsInChildren<ListElement>().Select(o => o.name).ToList();
         MaybeLogMove();
 
         if(framesToNotAnimate > 0)
@@ -241,8 +241,7 @@ public class ListController : MonoBehaviour
         }
         else
         {
-            int count = UpdateMoveCount(dragging);
-            return count;
+            return UpdateMoveCount(dragging);
         }
 
 

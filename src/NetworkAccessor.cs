@@ -91,7 +91,6 @@ public class NetworkAccessor : NetworkManager
     {
         Debug.Log(String.Format("OnServerConnect: Called on Server. {0}", conn));
         base.OnServerConnect(conn);
-        String userToAdd = conn.ToString();
         Debug.Log(String.Format("user connected: {0}", conn));
     }
 

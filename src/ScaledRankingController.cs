@@ -72,7 +72,7 @@ public class ScaledRankingController : MonoBehaviour
         for (int i = 0; i < listElements.Count; i++)
         {
             freeze = ((i == 0) || (i == listElements.Count - 1)) || ((i % 2 == 0) && (!(i == listElements.Count - 2)));
-            GameObject slider = CreateSlider(freeze, listElements[i].gameObject, (float)(i) / (float)(listElements.Count - 1));
+            GameObject slider = CreateSlider(freeze, listElements[i].gameObject, (float)i / (listElements.Count - 1));
             sliders.Add(slider);
         }
     }
