@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs on the database: the uploader (J1), posting responses (J16) and a user's check-in.
+/// Jobs on the database: the uploader, posting responses and a user's check-in.
 /// </summary>
 public class DatabaseTests
 {

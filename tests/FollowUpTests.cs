@@ -7,7 +7,7 @@ using Xunit;
 using static ParticipantTests;
 
 /// <summary>
-/// Follow-up questions (J11) and later rounds (J12), through the participant scene as a host.
+/// Follow-up questions and later rounds, through the participant scene as a host.
 /// </summary>
 public class FollowUpTests
 {

@@ -5,7 +5,7 @@ using Mirror;
 using Xunit;
 
 /// <summary>
-/// The moderator screen (J15): a moderator process joins a host and mirrors its pages.
+/// The moderator screen: a moderator process joins a host and mirrors its pages.
 /// </summary>
 public class ModeratorTests
 {

@@ -12,7 +12,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The server's jobs, J2 to J5, through the participant scene and its HUD. The network outlives
+/// The server's jobs through the participant scene and its HUD. The network outlives
 /// EngineLoop.Reset, so each test stops it after, and deletes its database file.
 /// </summary>
 public class NetworkTests : IDisposable

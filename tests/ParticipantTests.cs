@@ -7,8 +7,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// A participant's jobs through the participant scene as a host: log in (J6), tutorial (J7), begin
-/// (J8), rank (J9), submit and wait (J10), end (J13) and mute (J14).
+/// A participant's jobs through the participant scene as a host: log in, tutorial, begin, rank,
+/// submit and wait, end and mute.
 /// </summary>
 public class ParticipantTests
 {
